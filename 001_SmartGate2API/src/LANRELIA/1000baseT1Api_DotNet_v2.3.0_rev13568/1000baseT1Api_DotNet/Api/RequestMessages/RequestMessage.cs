@@ -1,0 +1,28 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
+
+namespace TorvoTo._1000baseT1.Api.RequestMessages
+{
+    public abstract class RequestMessage
+    {
+        #region Abstract Public
+        public abstract MessageID ID { get; }
+        #endregion
+
+        #region Abstract Protected
+        protected abstract byte[] GetBytes();
+        #endregion
+
+        #region Ctors
+        protected RequestMessage()
+        {
+        }
+        #endregion
+
+        #region Public
+        public void SendTo(IPort port)
+        {
+            port.Send(ID, GetBytes());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace TorvoTo._1000baseT1.Api.Utils
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ProtocolValueAttribute : Attribute
+    {
+        public byte Value { get; }
+
+        public ProtocolValueAttribute(byte value)
+        {
+            Value = value;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace TorvoTo._1000baseT1.Api.Utils
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false, Inherited = false)]
+    public class RelatedResponseMessageTypeAttribute : Attribute
+    {
+        public Type Type { get; }
+
+        public RelatedResponseMessageTypeAttribute(Type type)
+        {
+            Type = type;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace TorvoTo.InterfaceDrivers.Common
+{
+    public delegate void FrameReceivedDelegate(FrameBase frame);
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace TorvoTo.InterfaceDrivers.Common
+{
+    public interface IInterfaceFactory
+    {
+        IEnumerable<IInterface> GetInterfaces();
+    }
+}

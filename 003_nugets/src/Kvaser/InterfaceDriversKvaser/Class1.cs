@@ -1,0 +1,12 @@
+using TorvoTo.InterfaceDrivers.Common;
+
+namespace TorvoTo.InterfaceDrivers.Kvaser
+{
+    public class InterfaceDriversKvaserClass
+    {
+        public InterfaceDriversKvaserClass()
+        {
+
+        }
+    }
+}
