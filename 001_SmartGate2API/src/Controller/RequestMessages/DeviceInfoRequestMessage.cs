@@ -42,12 +42,12 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
 
     public class ReadSignalQualityIndicatorRequestMessage : RequestMessage
     {
-        public override MessageID ID => MessageID.ReadSignalQualityIndicator;
+        public override MessageID ID => MessageID.ReadSQI;
     }
 
     public class ReadCableQualityIndicatorRequestMessage : RequestMessage
     {
-        public override MessageID ID => MessageID.ReadCableQualityIndicator;
+        public override MessageID ID => MessageID.ReadCQI;
     }
 
     public class DoCableTestT1RequestMessage : RequestMessage

@@ -65,7 +65,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
         {
             base.ExtractValues();
 
-            Direction = ID == MessageID.CanReceivedMessage ? Direction.Transmit : Direction.Receive;
+            Direction = ID == MessageID.CanReceivedMessage ? Direction.Rx : Direction.Tx;
 
             CheckDataLengthAtLeast(2);
             var frameSpecification = Data[1];

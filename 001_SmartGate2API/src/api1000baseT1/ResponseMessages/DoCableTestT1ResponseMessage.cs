@@ -23,7 +23,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
         {
             CheckDataLength(2);
             T1CableTestResult = (CableTestResult)Data[0].GetMaskedData(cT1CableTestResultMask);
-            if (T1CableTestResult != CableTestResult.Pass)
+            if (T1CableTestResult != CableTestResult.Ok)
             {
                 byte distanceToFaultMSB = Data[1].GetMaskedData(cDistanceToFaultLSBMask); // MSB and LSB == 0 has no Mask since the value equals 0
                 byte distanceToFaultLSB = (byte)(((Data[1] & 0x03) << 6) | Data[0].GetMaskedData(cDistanceToFaultLSBMask));

@@ -113,7 +113,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.CANCommunicationControl
         {
             base.ExtractValues();
 
-            Direction = ID == MessageID.CanReceivedMessage ? Direction.RECEIVED : Direction.SENT;
+            Direction = ID == MessageID.CanReceivedMessage ? Direction.Rx : Direction.Tx;
 
             CheckDataLengthAtLeast(2);
 

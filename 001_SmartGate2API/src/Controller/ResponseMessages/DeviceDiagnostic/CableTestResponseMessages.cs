@@ -41,7 +41,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.DeviceDiagnostic
 
             T1CableTestResult = (CableTestResult)Data[0].GetMaskedData(cT1CableTestResultMask);
 
-            if (T1CableTestResult != CableTestResult.OK)
+            if (T1CableTestResult != CableTestResult.Ok)
             {
                 var msb = Data[1].GetMaskedData(cDistanceToFaultLSBMask);
                 var lsb = (byte)(((Data[1] & 0x03) << 6) | Data[0].GetMaskedData(cDistanceToFaultLSBMask));

@@ -104,7 +104,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         {
             this.mConnectionInterfaces = new();
 
-            Dictionary<InterfaceType, Type> avaiableInterfaceTypes = ConnectionInterfaceBase.GetConnectionInterfaceTypes();
+            Dictionary<InterfaceType, Type> avaiableInterfaceTypes = ConnectionInterfaceBase.GetConnectionInterfaces_Types();
 
             foreach (InterfaceType interfaceType in interfaceTypesToCreate)
             {
@@ -128,7 +128,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
                     continue;
                 }
 
-                if (interfaceType.HasAttribute<InternalUsageAttribute>() || interfaceObj.InterfaceType.HasAttribute<InternalUsageAttribute>())
+                if (interfaceType.HasAttribute<Utils.InternalUsageAttribute>() || interfaceObj.InterfaceType.HasAttribute<Utils.InternalUsageAttribute>())
                 {
                     continue;
                 }

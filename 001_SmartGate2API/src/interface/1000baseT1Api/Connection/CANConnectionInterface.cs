@@ -161,7 +161,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
                 canInterfaceConfig = new CanFDInterfaceConfig
                 {
-                    FDType = FDType.CAN_FD_NON_ISO,
+                    FDType = FDType.NONISO,
                     DataPhaseBaudRate = (int)DataBaudRate,
                     Tseg1_FD = val1,
                     Tseg2_FD = val2,
@@ -186,9 +186,9 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
         internal static (int, int) BaudRateToTimeQuanta<T>(T baudRate, SamplePoint samplePoint) where T : Enum
         {
-            int timeQuantaCount = baudRate.GetAttributeOfType<CanBaudRatePropertiesAttribute>().TimeQuantaCount;
+            int timeQuantaCount = baudRate.GetAttributeOfType<Utils.CanBaudRatePropertiesAttribute>().TimeQuantaCount;
 
-            double samplePointValue = samplePoint.GetAttributeOfType<SamplePointPropertiesAttribute>().Value;
+            double samplePointValue = samplePoint.GetAttributeOfType<Utils.SamplePointPropertiesAttribute>().Value;
 
             int tseg2 = (int)Math.Round(timeQuantaCount * (1 - samplePointValue));
 

@@ -12,11 +12,11 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             switch (status)
             {
                 case Canlib.canStatus.canOK:
-                    return InterfaceResult.Success;
+                    return InterfaceResult.OK;
                 case Canlib.canStatus.canERR_NOMSG:
-                    return InterfaceResult.NoResult;
+                    return InterfaceResult.NoMsg;
                 default:
-                    return InterfaceResult.Failure;
+                    return InterfaceResult.Internal3rdPartyDriverError;
             }
         }
 
@@ -24,23 +24,29 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
         {
             switch (baudRate)
             {
-                case BaudRate.baudRate_125Kb:
+                case BaudRate._125K:
                     return Canlib.canBITRATE_125K;
-                case BaudRate.baudRate_250Kb:
+                case BaudRate._250K:
                     return Canlib.canBITRATE_250K;
-                case BaudRate.baudRate_500Kb:
+                case BaudRate._500K:
                     return Canlib.canBITRATE_500K;
-                case BaudRate.baudRate_1Mb:
+                case BaudRate._1M:
                     return Canlib.canBITRATE_1M;
-                case BaudRate.baudRate_10Kb:
+                case BaudRate._10K:
                     return Canlib.canBITRATE_10K;
-                case BaudRate.baudRate_50Kb:
+                case BaudRate._50K:
                     return Canlib.canBITRATE_50K;
-                case BaudRate.baudRate_100Kb:
+                case BaudRate._100K:
                     return Canlib.canBITRATE_100K;
                 default:
                     throw new Exception($"Value {baudRate} is not valid.");
             }
+        }
+
+        public static string ResultMessage(this InterfaceError error)
+        {
+            Canlib.canGetErrorText((Canlib.canStatus)error, out string text);
+            return text;
         }
 
     }

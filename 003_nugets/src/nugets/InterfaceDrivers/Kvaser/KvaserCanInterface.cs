@@ -183,7 +183,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                 if (txHandle < 0)
                 {
                     logger.Debug("Interface: " + ToString() + " Open failed when trying to obtain handle");
-                    return InterfaceResult.Failure;
+                    return InterfaceResult.Internal3rdPartyDriverError;
                 }
                 if (configuration.SilentMode)
                 {
@@ -200,12 +200,12 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             }
             else
             {
-                logger.Error($"Interface: {ToString()} Open failed InterfaceResult: {InterfaceResult.AlreadyOpen}");
-                return InterfaceResult.AlreadyOpen;
+                logger.Error($"Interface: {ToString()} Open failed InterfaceResult: {InterfaceResult.ÏnterfaceAlreadyOpened}");
+                return InterfaceResult.ÏnterfaceAlreadyOpened;
             }
             IsOpen = true;
             logger.Info("Interface: " + ToString() + "(Opened)");
-            return InterfaceResult.Success;
+            return InterfaceResult.OK;
         }
 
         public InterfaceResult Connect()
@@ -262,11 +262,11 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             else
             {
                 logger.Error($"Interface.", this);
-                return InterfaceResult.NotOpen;
+                return InterfaceResult.InterfaceNotOpened;
             }
 
             logger.Info("Interface: " + ToString() + "(Connected)");
-            return InterfaceResult.Success;
+            return InterfaceResult.OK;
         }
 
         public InterfaceResult Disconnect()
@@ -275,7 +275,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             if (IsConnected != true)
             {
                 logger.Error($"Not connected.(While trying to disconnect.)", this);
-                return InterfaceResult.NotConnected;
+                return InterfaceResult.InterfaceNotConnected;
             }
             TerminateListener();
             Canlib.canStatus result = Canlib.canBusOff(txHandle);
@@ -285,7 +285,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             }
             IsConnected = false;
             logger.Info("Interface: " + ToString() + "(Disconnected)");
-            return InterfaceResult.Success;
+            return InterfaceResult.OK;
         }
 
         public InterfaceResult Close()
@@ -294,7 +294,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             if (txHandle < 0)
             {
                 logger.Error($"Connection is not opened.");
-                return InterfaceResult.NoConnection;
+                return InterfaceResult.InterfaceNotOpened;
             }
             Canlib.canStatus result = Canlib.canClose(txHandle);
             if (result < 0)
@@ -305,7 +305,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             txHandle = -1;
             IsOpen = false;
             logger.Info("Interface: " + ToString() + "(Closed)");
-            return InterfaceResult.Success;
+            return InterfaceResult.OK;
         }
         #endregion
 
@@ -363,7 +363,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                 if (result < 0)
                 {
                     rxHandle = -1;
-                    throw new KvaserException("Pooling data failed.(Can't connect to bus.)", result, this);
+                    throw new KvaserException("Pooling data failed.(Can't connect to bus.)", (InterfaceError)result, this);
                 }
 
                 if (!CanConfig.TxEcho)
@@ -374,7 +374,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                     {
                         Canlib.canStatus statOff = Canlib.canBusOff(rxHandle);
                         rxHandle = -1;
-                        throw new KvaserException("Setting TX echo off failed.", result, this, statOff < 0 ? new KvaserException("Exception while disconnecting bus on RX channel.", result, this) : null);
+                        throw new KvaserException("Setting TX echo off failed.", (InterfaceError)result, this, statOff < 0 ? new KvaserException("Exception while disconnecting bus on RX channel.", (InterfaceError)result, this) : null);
                     }
                 }
 
@@ -414,8 +414,8 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                         }
                         else
                         {
-                            if (!IgnoredReadErrors.Contains(result))
-                                ReadError?.Invoke(result);
+                            if (!IgnoredReadErrors.Contains((InterfaceError)result))
+                                ReadError?.Invoke((InterfaceError)result);
                         }
 
                     }
@@ -431,7 +431,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                     rxHandle = -1;
                     if (result < 0)
                     {
-                        throw new KvaserException("Exception while disconnecting bus on RX cahnnel.", result, this);
+                        throw new KvaserException("Exception while disconnecting bus on RX cahnnel.", (InterfaceError)result, this);
                     }
                 }
 

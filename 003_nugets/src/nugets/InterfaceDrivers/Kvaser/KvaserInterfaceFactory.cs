@@ -30,19 +30,19 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
             int num;
             Canlib.canStatus stat = Canlib.canGetNumberOfChannels(out num);
             if (stat < 0)
-                throw new KvaserException($"Factory: Error while getting number of channels.", stat);
+                throw new KvaserException($"Factory: Error while getting number of channels.", (InterfaceError)stat);
 
             for (int i = 0; i < num; i++)
             {
                 object chname;
                 stat = Canlib.canGetChannelData(i, Canlib.canCHANNELDATA_CHANNEL_NAME, out chname);
                 if (stat < 0)
-                    throw new KvaserException($"Factory: Error while getting cahnnel name.; ChannelID: {i}", stat);
+                    throw new KvaserException($"Factory: Error while getting cahnnel name.; ChannelID: {i}", (InterfaceError)stat);
 
                 object serNum;
                 stat = Canlib.canGetChannelData(i, Canlib.canCHANNELDATA_CARD_SERIAL_NO, out serNum);
                 if (stat < 0)
-                    throw new KvaserException($"Factory: Error while getting channel serial number.; ChannelID: {i}; ChannelName: {chname}", stat);
+                    throw new KvaserException($"Factory: Error while getting channel serial number.; ChannelID: {i}; ChannelName: {chname}", (InterfaceError)stat);
 
                 if (chname != null)
                 {

@@ -90,13 +90,13 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         {
             InterfaceResult result;
             result = this.canInterface.Open();
-            if (result != InterfaceResult.Success)
+            if (result != InterfaceResult.OK)
             {
                 return Task.FromResult(false);
             }
 
             result = canInterface.Connect();
-            if (result != InterfaceResult.Success)
+            if (result != InterfaceResult.OK)
             {
                 return Task.FromResult(false);
             }
@@ -147,20 +147,20 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             FrameBase frame;
             if (TxCANFD)
             {
-                frame = new CanFDFrame((int)TxID, dataList.ToArray())
+                frame = new CanFDFrame((int)TxID, dataList.ToArray(), 0)
                 {
                     IsExtended = TxExtID
                 };
             }
             else
             {
-                frame = new CanFrame((int)TxID, dataList.ToArray()) 
+                frame = new CanFrame((int)TxID, dataList.ToArray(), 0) 
                 {
                     IsExtended = TxExtID 
                 };
             }
 
-            if (this.canInterface.TransmitFrame(frame) != InterfaceResult.Success)
+            if (this.canInterface.TransmitFrame(frame) != InterfaceResult.OK)
             {
                 InvokeTransmittingFailed();
                 return false;

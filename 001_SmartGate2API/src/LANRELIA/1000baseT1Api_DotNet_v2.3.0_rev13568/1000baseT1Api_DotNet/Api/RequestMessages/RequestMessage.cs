@@ -9,7 +9,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
         #endregion
 
         #region Abstract Protected
-        protected abstract byte[] GetBytes();
+        protected virtual byte[] GetBytes() => Array.Empty<byte>();
         #endregion
 
         #region Ctors
