@@ -201,8 +201,8 @@ public class RS232 : Port
                 if (idle.ElapsedMilliseconds > 500)
                 {
                     rxbytes = Array.Empty<byte>();
-                    idle.Restart();
                 }
+                idle.Restart();
                 rxbytes = rxbytes.Concat(buffer).ToArray();
                 while (rxbytes.Length >= 4)
                 {
@@ -240,6 +240,11 @@ public class RS232 : Port
             if (!b)
             {
                 ret = Array.Empty<byte>();
+                return false;
+            }
+            if (e.Length - start < 4)
+            {
+                ret = e.SubArray(start, e.Length - start);
                 return false;
             }
 
