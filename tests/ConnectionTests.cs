@@ -13,7 +13,7 @@ namespace SmartGate2.Tests;
 public class ConnectionTests
 {
     [Fact]
-    public void ConnectorSelectsAnInterfaceAndConnectsToTheCanStandIn()
+    public async Task ConnectorSelectsAnInterfaceAndConnectsToTheCanStandIn()
     {
         var connector = new Connector(InterfaceType.RS232, InterfaceType.CAN);
         Assert.Equal(new[] { InterfaceType.RS232, InterfaceType.CAN }, connector.AllConnectionInterfaces.Select(i => i.InterfaceType));
@@ -27,7 +27,7 @@ public class ConnectionTests
         bool disconnected = false;
         connector.Connected += port => connected = port;
         connector.Disconnected += () => disconnected = true;
-        Assert.True(connector.Connect().Result);
+        Assert.True(await connector.Connect());
         Assert.True(connector.IsConnected);
         Assert.Same(connector.CANConnectionInterface!.SelectedConnection, connected);
         connector.Disconnect();
@@ -83,7 +83,7 @@ public class ConnectionTests
     }
 
     [Fact]
-    public void CanPortTakesTheComputedTimeQuantaAndIgnoresFramesNotMeantForIt()
+    public async Task CanPortTakesTheComputedTimeQuantaAndIgnoresFramesNotMeantForIt()
     {
         var connector = new Connector(InterfaceType.CAN);
         CANConnectionInterface can = connector.CANConnectionInterface!;
@@ -99,7 +99,7 @@ public class ConnectionTests
         can.SelectedConnection = port;
         var responses = new BlockingCollection<ResponseMessage>();
         port.ResponseMessageReceived += responses.Add;
-        Assert.True(connector.Connect().Result);
+        Assert.True(await connector.Connect());
 
         // 40 time quanta at 75 % for 250K, 20 at 70 % for 4M: tseg2 = quanta * (1 - sample point), tseg1 = quanta - tseg2 - 1
         var configuration = Assert.IsType<CanFDInterfaceConfig>(kvaser.Configuration);
