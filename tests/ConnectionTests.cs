@@ -66,20 +66,48 @@ public class ConnectionTests
     }
 
     [Fact]
-    public void Rs232FrameInTwoPiecesAfterOtherBytesGivesOneResponse()
+    public void Rs232DropsACorruptFrameAndKeepsAFrameInTwoPiecesAfterOtherBytes()
     {
         using var host = new Host(InterfaceType.RS232);
-        byte[] data = { 0x10, 0x20, 0x30, 0x40 };
-        byte checksum = (byte)((byte)MessageID.ReadSerialNumber + data.Length + data.Sum(b => b));
 
-        // The pieces come 450 ms and 550 ms after connecting, the first ending inside the frame's header.
-        Thread.Sleep(450);
-        Host.Terminal.Write(new byte[] { 0xAA, 0x55, 0x02, (byte)MessageID.ReadSerialNumber });
-        Thread.Sleep(100);
-        Host.Terminal.Write(new byte[] { 4, 0 }.Concat(data).Append(checksum).Append((byte)0x03).ToArray());
+        WriteCorruptFrameThenFrameInTwoPieces();
 
         Assert.Equal("40302010", Assert.IsType<ReadSerialNumberResponseMessage>(host.Next()).SerialNumber);
         Assert.True(host.Silent());
+    }
+
+    [Fact]
+    public async Task UsbDropsACorruptFrameAndKeepsAFrameInTwoPiecesAfterOtherBytes()
+    {
+        var usb = new USB(Host.Terminal.Path) { BaudRate = USBBaudRate.USB_115200 };
+        var responses = new BlockingCollection<ResponseMessage>();
+        usb.ResponseMessageReceived += responses.Add;
+        Assert.True(await usb.Connect());
+
+        WriteCorruptFrameThenFrameInTwoPieces();
+
+        Assert.True(responses.TryTake(out ResponseMessage? response, 3000));
+        Assert.Equal("40302010", Assert.IsType<ReadSerialNumberResponseMessage>(response).SerialNumber);
+        Assert.False(responses.TryTake(out _, 300));
+        usb.Disconnect();
+    }
+
+    /// <summary>
+    /// 450 ms after connecting: a frame with a data byte changed on the line, other bytes and the start of a frame,
+    /// which ends inside its header; its rest comes 100 ms later.
+    /// </summary>
+    private static void WriteCorruptFrameThenFrameInTwoPieces()
+    {
+        byte[] data = { 0x10, 0x20, 0x30, 0x40 };
+        byte checksum = (byte)((byte)MessageID.ReadSerialNumber + data.Length + data.Sum(b => b));
+        byte[] frame = new byte[] { 0x02, (byte)MessageID.ReadSerialNumber, 4, 0 }.Concat(data).Append(checksum).Append((byte)0x03).ToArray();
+        byte[] corrupt = frame.ToArray();
+        corrupt[5] = 0x21;
+
+        Thread.Sleep(450);
+        Host.Terminal.Write(corrupt.Concat(new byte[] { 0xAA, 0x55 }).Concat(frame[..2]).ToArray());
+        Thread.Sleep(100);
+        Host.Terminal.Write(frame[2..]);
     }
 
     [Fact]

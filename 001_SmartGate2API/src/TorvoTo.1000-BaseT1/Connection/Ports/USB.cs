@@ -143,8 +143,8 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                     if (_sw.ElapsedMilliseconds > 500)
                     {
                         _buffer = Array.Empty<byte>();
-                        _sw.Restart();
                     }
+                    _sw.Restart();
 
                     _buffer = _buffer.Concat(received).ToArray();
 
@@ -191,12 +191,23 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                     return false;
                 }
 
+                if (data.Length - start < 4)
+                {
+                    newbuffer = data.SubArray(start, data.Length - start);
+                    return false;
+                }
+
                 ushort length = Frame.CalcDataLength((data[start + 2]), (data[start + 3]));
                 int end = start + length + 5;
 
                 if (end < data.Length)
                 {
                     var frame = new Frame(data.SubArray(start, end - start + 1));
+                    if (!frame.IsValid) // a corrupt frame: look for the next STX after its start
+                    {
+                        newbuffer = data.SubArray(start + 1, data.Length - start - 1);
+                        return true;
+                    }
                     OnMessageReceived(frame.ID, frame.Data);
                     newbuffer = data.SubArray(end + 1, data.Length - end - 1);
                     return true;
@@ -247,6 +258,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             public MessageID ID { get; }
             public byte[] Data { get; }
             public byte CheckSum => (byte)(((byte)ID) + Length + Data.Sum(x => x));
+            public bool IsValid { get; }
 
             /// <summary>
             /// Frame Structure
@@ -268,6 +280,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                 byte checkSum = data[i++];
                 byte options = CheckSum;
                 byte etx = data[i];
+                IsValid = checkSum == CheckSum && etx == cETX;
             }
 
             //sent

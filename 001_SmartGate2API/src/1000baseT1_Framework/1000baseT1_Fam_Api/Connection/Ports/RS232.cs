@@ -17,6 +17,7 @@ public class RS232 : Port
     {
         private readonly MessageID mid;
         private readonly byte[] data;
+        private readonly bool valid;
 
         public static ushort GetUShort(byte b, byte o)
             => (ushort)(b + (o << 8));
@@ -33,6 +34,9 @@ public class RS232 : Port
         public byte CRC
             => (byte)((byte)MID + Length + Data.Sum(x => x));
 
+        public bool Valid
+            => valid;
+
         public MessageStructure(byte[] buffer)
         {
             int index = 0;
@@ -46,8 +50,7 @@ public class RS232 : Port
                 Data[i] = buffer[index++];
             }
             byte crc = buffer[index++];
-            _ = CRC;
-            _ = buffer[index]; // should be 0x03
+            valid = crc == CRC && buffer[index] == 0x03; // the checksum matches and the last byte is 0x03
         }
 
         public MessageStructure(MessageID id, byte[] buffer)
@@ -253,6 +256,11 @@ public class RS232 : Port
             if (end < e.Length)
             {
                 MessageStructure ms = new MessageStructure(e.SubArray(start, end - start + 1));
+                if (!ms.Valid) // a corrupt frame: look for the next 0x02 after its start
+                {
+                    ret = e.SubArray(start + 1, e.Length - start - 1);
+                    return true;
+                }
                 OnMessageReceived(ms.MID, ms.Data);
                 ret = e.SubArray(end + 1, e.Length - end - 1);
                 return true;
