@@ -131,6 +131,7 @@ public class ConnectionTests
 
         // 40 time quanta at 75 % for 250K, 20 at 70 % for 4M: tseg2 = quanta * (1 - sample point), tseg1 = quanta - tseg2 - 1
         var configuration = Assert.IsType<CanFDInterfaceConfig>(kvaser.Configuration);
+        Assert.Equal(FDType.ISO, configuration.FDType);
         Assert.Equal((250_000, 29, 10), (configuration.BaudRate, configuration.Tseg1, configuration.Tseg2));
         Assert.Equal((4_000_000, 13, 6), (configuration.DataPhaseBaudRate, configuration.Tseg1_FD, configuration.Tseg2_FD));
 

@@ -161,7 +161,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
                 canInterfaceConfig = new CanFDInterfaceConfig
                 {
-                    FDType = FDType.NONISO,
+                    FDType = FDType.ISO,
                     DataPhaseBaudRate = (int)DataBaudRate,
                     Tseg1_FD = val1,
                     Tseg2_FD = val2,
