@@ -32,6 +32,9 @@ public sealed class SmartGate2Device
     private static readonly byte[] SoftwareInfo = { 0x03, 0x02 }; // minor, major
     private static readonly Dictionary<int, ushort> Registers = new() { [0] = 0x0140, [1] = 0x0164, [2] = 0x5347, [3] = 0x0201 };
 
+    // The device's timer counts 10 ns; the virtual bus's times are in microseconds.
+    private const long TimerCountsPerMicrosecond = 100;
+
     // CAN timing: the bit rates and time quanta counts behind the protocol values, and the CAN clock
     private const int CanClock = 80_000_000;
     private static readonly int[] ArbitrationRates = { 125_000, 250_000, 500_000, 1_000_000 };
@@ -144,7 +147,7 @@ public sealed class SmartGate2Device
             case CanEchoConfiguration: canConfiguration[12] = (byte)(d[1] & 0x03); break;
             case CanStartChannel: running = true; break;
             case CanStopChannel: running = false; break;
-            case CanGetTimestamp: reply(id, BitConverter.GetBytes((ulong)VirtualBus.Now).Prepend(channel).ToArray()); return;
+            case CanGetTimestamp: reply(id, BitConverter.GetBytes((ulong)(VirtualBus.Now * TimerCountsPerMicrosecond)).Prepend(channel).ToArray()); return;
             case CanSendMessage: SendFrame(d, reply); return;
         }
         if ((d[0] & 0x80) != 0 && id is CanChannelConfiguration or CanWriteConfigTimeQuanta)
@@ -217,7 +220,7 @@ public sealed class SmartGate2Device
         long time = VirtualBus.Now;
         int flags = Enumerable.Range(0, 5).Where(bit => (info >> bit & 1) != 0).Sum(bit => FlagOfInfoBit[bit]);
         if (VirtualBus.Put(null, canId, frameData, flags) == 0)
-            reply(CanErrorFrame, BitConverter.GetBytes(time).Prepend(AcknowledgeError).Prepend((byte)0).ToArray());
+            reply(CanErrorFrame, BitConverter.GetBytes(time * TimerCountsPerMicrosecond).Prepend(AcknowledgeError).Prepend((byte)0).ToArray());
         else if ((canConfiguration[12] & 0x02) != 0)
             reply(CanSendMessage, Report(info, canId, frameData, time));
     }
@@ -226,7 +229,7 @@ public sealed class SmartGate2Device
     private static byte[] Report(byte info, int canId, byte[] frameData, long time)
     {
         byte[] id = (info & 0x01) != 0 ? BitConverter.GetBytes(canId) : BitConverter.GetBytes((ushort)canId);
-        return new byte[] { 0, info }.Concat(BitConverter.GetBytes(time)).Concat(id)
+        return new byte[] { 0, info }.Concat(BitConverter.GetBytes(time * TimerCountsPerMicrosecond)).Concat(id)
             .Append((byte)frameData.Length).Concat(frameData).ToArray();
     }
 

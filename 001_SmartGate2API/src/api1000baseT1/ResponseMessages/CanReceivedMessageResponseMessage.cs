@@ -76,7 +76,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
             ExtendedIDUsed = frameSpecification.GetBit(0);
 
             CheckDataLengthAtLeast(10);
-            var longTime = BitConverter.ToInt64(Data, 2) * 10;
+            var longTime = BitConverter.ToInt64(Data, 2) / 10;
             Timestamp = new DateTime(longTime);
 
             int dlcPosition = 0;

@@ -17,7 +17,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.CANCommunicationControl
             CheckDataLength(10);
 
             FrameErrorType = (CanFrameErrorType)Data[1];
-            Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) * 10);
+            Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) / 10);
         }
     }
 
@@ -127,7 +127,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.CANCommunicationControl
 
             CheckDataLengthAtLeast(10);
 
-            Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) * 10);
+            Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) / 10);
 
             int _CANIDposition;
             if (ExtendedIDUsed)

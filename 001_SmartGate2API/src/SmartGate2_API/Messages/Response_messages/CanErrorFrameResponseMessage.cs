@@ -22,7 +22,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
             base.ExtractValues();
             CheckDataLength(10);
             FrameErrorType = (CanFrameErrorType)Data[1];
-            var timestampTicks = BitConverter.ToInt64(Data, 2) * 10; // timer clock is 10ns so we multiplicate 10
+            var timestampTicks = BitConverter.ToInt64(Data, 2) / 10; // timer clock is 10ns and a tick 100ns so we divide by 10
             Timestamp = new DateTime(timestampTicks);
         }
     }
