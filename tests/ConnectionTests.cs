@@ -111,7 +111,7 @@ public class ConnectionTests
     }
 
     [Fact]
-    public async Task CanPortTakesTheComputedTimeQuantaAndIgnoresFramesNotMeantForIt()
+    public async Task CanPortTakesTheComputedTimeQuantaAndIgnoresFramesNotMeantForItOrEmpty()
     {
         var connector = new Connector(InterfaceType.CAN);
         CANConnectionInterface can = connector.CANConnectionInterface!;
@@ -139,6 +139,7 @@ public class ConnectionTests
         {
             node.Channel.TransmitFrame(new CanFDFrame((int)CAN.cDefaultRxId + 1, new byte[] { 0x11, 1, 2, 3, 4 }, 0));
             node.Channel.TransmitFrame(new CanFrame((int)CAN.cDefaultRxId, new byte[] { 0x11, 5, 6, 7, 8 }, 0));
+            node.Channel.TransmitFrame(new CanFDFrame((int)CAN.cDefaultRxId, Array.Empty<byte>(), 0));
             node.Channel.TransmitFrame(new CanFDFrame((int)CAN.cDefaultRxId, new byte[] { 0x11, 9, 10, 11, 12 }, 0));
         }
 

@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Reflection;
+using Kvaser.CanLib;
 using TorvoTo.InterfaceDrivers.Common;
 using TorvoTo.InterfaceDrivers.Kvaser;
 
@@ -32,11 +34,14 @@ public class KvaserDriverTests
         CanFDFrame fd = Assert.IsType<CanFDFrame>(second);
         Assert.Equal((0x55, false, true), (fd.Identifier, fd.IsExtended, fd.BitRateSwitch));
         Assert.Equal(fdData, fd.Data);
+        // The listener's receive handles: each is closed when its channel disconnects.
+        var rxHandles = channels.Select(c => (int)typeof(KvaserCanInterface).GetField("rxHandle", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(c)!).ToList();
         foreach (IInterface channel in channels)
         {
             Assert.Equal(InterfaceResult.OK, channel.Disconnect());
             Assert.Equal(InterfaceResult.OK, channel.Close());
         }
+        Assert.All(rxHandles, handle => Assert.Equal(Canlib.canStatus.canERR_INVHANDLE, Canlib.canClose(handle)));
     }
 
     [Fact]

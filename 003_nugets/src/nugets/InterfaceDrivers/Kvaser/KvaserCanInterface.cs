@@ -82,6 +82,8 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
 
         private bool forcedTermination = false;
 
+        private bool listenerFailed = false;
+
         public Action<InterfaceError> ReadError;
 
         public static KvaserInterfaceFactory Factory = new KvaserInterfaceFactory();
@@ -258,6 +260,12 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                 _counter = 0;
                 eventWaitHandle.WaitOne();
                 eventWaitHandle.Reset();
+                if (listenerFailed)
+                {
+                    Canlib.canBusOff(txHandle);
+                    IsConnected = false;
+                    return InterfaceResult.Internal3rdPartyDriverError;
+                }
             }
             else
             {
@@ -362,6 +370,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                 Canlib.canStatus result = Canlib.canBusOn(rxHandle);
                 if (result < 0)
                 {
+                    Canlib.canClose(rxHandle);
                     rxHandle = -1;
                     throw new KvaserException("Pooling data failed.(Can't connect to bus.)", (InterfaceError)result, this);
                 }
@@ -373,6 +382,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                     if (result < 0)
                     {
                         Canlib.canStatus statOff = Canlib.canBusOff(rxHandle);
+                        Canlib.canClose(rxHandle);
                         rxHandle = -1;
                         throw new KvaserException("Setting TX echo off failed.", (InterfaceError)result, this, statOff < 0 ? new KvaserException("Exception while disconnecting bus on RX channel.", (InterfaceError)result, this) : null);
                     }
@@ -410,7 +420,14 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                             }
 
 
-                            FrameReceived?.Invoke(receivedFrame);
+                            try
+                            {
+                                FrameReceived?.Invoke(receivedFrame);
+                            }
+                            catch (Exception e)
+                            {
+                                logger.Error(e, $"Interface: {ToString()} FrameReceived handler failed");
+                            }
                         }
                         else
                         {
@@ -419,19 +436,20 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        logger.Error(e, $"Interface: {ToString()} Reading failed, stopping the listener");
                         _rxCancelTokenSource.Cancel();
                     }
                 }
                 if (!forcedTermination)
                 {
                     result = Canlib.canBusOff(rxHandle);
+                    Canlib.canClose(rxHandle);
                     rxHandle = -1;
                     if (result < 0)
                     {
-                        throw new KvaserException("Exception while disconnecting bus on RX cahnnel.", (InterfaceError)result, this);
+                        logger.Error($"Interface: {ToString()} Exception while disconnecting bus on RX cahnnel. ({result})");
                     }
                 }
 
@@ -468,7 +486,20 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
 
         public void StartListener()
         {
-            _rxThread = new Thread(Listener)
+            listenerFailed = false;
+            _rxThread = new Thread(() =>
+            {
+                try
+                {
+                    Listener();
+                }
+                catch (KvaserException)
+                {
+                    // Thrown before the listener signalled; the exception has logged itself.
+                    listenerFailed = true;
+                    eventWaitHandle.Set();
+                }
+            })
             {
                 IsBackground = true
             };
