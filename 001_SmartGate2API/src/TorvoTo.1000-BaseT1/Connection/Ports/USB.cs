@@ -280,7 +280,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                 byte checkSum = data[i++];
                 byte options = CheckSum;
                 byte etx = data[i];
-                IsValid = checkSum == CheckSum && etx == cETX;
+                IsValid = checkSum == options && etx == cETX;
             }
 
             //sent
