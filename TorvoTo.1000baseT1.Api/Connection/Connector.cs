@@ -27,7 +27,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         private Action<IPort>? mConnected;
         private Action? mDisconnected;
 
-        #endregion members <--- paste above
+        #endregion members
 
         #region properties
         /// <summary>
@@ -65,7 +65,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         /// </summary>
         public IConnectionInterface? SelectedConnectionInterface => mConnectionInterfaces.Values.FirstOrDefault(x => x.Selected);
 
-        #endregion properties <--- paste above
+        #endregion properties
 
         #region events
 
@@ -87,7 +87,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             remove => mDisconnected -= value;
         }
 
-        #endregion events <--- paste above
+        #endregion events
 
         #region ctors
 
@@ -219,7 +219,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             InvokePropertyChanged(nameof(IsConnected));
         }
 
-        #endregion public methods <--- paste above
+        #endregion public methods
 
         #region private methods
 
@@ -275,6 +275,6 @@ namespace TorvoTo._1000baseT1.Api.Connection
             }
         }
 
-        #endregion private methods <---- paste above
+        #endregion private methods
     }
 }

@@ -19,7 +19,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
         RS232BaudRate baudRate;
 
-        #endregion members <--- paste above
+        #endregion members
 
         #region properties
 
@@ -32,7 +32,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             set => OnPropertyChanged(ref this.baudRate, value);
         }
 
-        #endregion properties <--- paste above
+        #endregion properties
 
         #region ctors
 
@@ -89,7 +89,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             return $"{InterfaceType.RS232}_{this.BaudRate.GetDisplayName()}";
         }
 
-        #endregion public methods <--- paste above
+        #endregion public methods
 
         #region protected methods
 
@@ -106,7 +106,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             return ports;
         }
 
-        #endregion protected methods <---- paste above
+        #endregion protected methods
 
         [Serializable]
         public class RS232ConnectionInterfaceParameters

@@ -47,7 +47,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         bool rxExtID = false;
         bool rxCANFD = false;
 
-        #endregion members <--- paste above
+        #endregion members
 
         #region properties
 
@@ -69,7 +69,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         public override string PortName => this.canInterface.Name;
         public override bool IsConnected => canInterface.IsConnected && canInterface.IsOpen;
 
-        #endregion properties <--- paste above
+        #endregion properties
 
         #region ctors
 
@@ -132,7 +132,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
         public override string ToString() => PortName;
 
-        #endregion public methods <--- paste above
+        #endregion public methods
 
         #region protected methods
 
@@ -168,7 +168,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             return true;
         }
 
-        #endregion protected methods <---- paste above
+        #endregion protected methods
 
         #region private methods
 
@@ -207,6 +207,6 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
             OnMessageReceived(id, data);
         }
-        #endregion private methods <--- paste above
+        #endregion private methods
     }
 }

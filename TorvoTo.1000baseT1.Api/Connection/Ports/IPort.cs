@@ -13,7 +13,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         bool IsConnected { get; }
 
         string PortName { get; }
-        #endregion properties <--- paste above
+        #endregion properties
 
         #region events
 
@@ -26,7 +26,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         /// Invoked when a response message has been received.
         /// </summary>
         event Action<ResponseMessage> ResponseMessageReceived;
-        #endregion events <--- paste above
+        #endregion events
 
         #region methods
 
@@ -50,6 +50,6 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         /// </summary>
         public void Send(MessageID id) => Send(id, Array.Empty<byte>());
 
-        #endregion methods <--- paste above
+        #endregion methods
     }
 }

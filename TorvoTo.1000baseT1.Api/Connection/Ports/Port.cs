@@ -15,12 +15,12 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         Action<ResponseMessage>? msgCallback;
         Action? failedTransmitCallback;
 
-        #endregion members <--- paste above
+        #endregion members
 
         #region properties
         public abstract bool IsConnected { get; }
         public abstract string PortName { get; }
-        #endregion properties <--- paste above
+        #endregion properties
 
         #region events
         public event Action<ResponseMessage> ResponseMessageReceived
@@ -35,7 +35,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             remove => failedTransmitCallback -= value;
         }
 
-        #endregion events <--- paste above
+        #endregion events
 
         #region public methods
 
@@ -48,7 +48,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             InternalSend(id, data);
         }
 
-        #endregion public methods <--- paste above
+        #endregion public methods
 
         #region protected methods
 
@@ -62,6 +62,6 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         {
             failedTransmitCallback?.Invoke();
         }
-        #endregion protected methods <--- paste above
+        #endregion protected methods
     }
 }
