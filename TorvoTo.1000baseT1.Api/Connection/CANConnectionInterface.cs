@@ -28,7 +28,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         private CanDataBaudRate _dataBaudRate = EnumUtils.GetDefaultValue<CanDataBaudRate>();
         public CanDataBaudRate DataBaudRate { get => _dataBaudRate; set => OnPropertyChanged(ref _dataBaudRate, value); }
 
-        private uint _txID = 0x123;
+        private uint _txID = CAN.cDefaultTxId;
         public uint TxID { get => _txID; set => OnPropertyChanged(ref _txID, value); }
 
         private bool _txUseExtendedID;
@@ -37,7 +37,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         private bool _txCANFD;
         public bool TxCANFD { get => _txCANFD; set => OnPropertyChanged(ref _txCANFD, value); }
 
-        private uint _rxID = 0x321;
+        private uint _rxID = CAN.cDefaultRxId;
         public uint RxID { get => _rxID; set => OnPropertyChanged(ref _rxID, value); }
 
         private bool _rxUseExtendedID;
@@ -157,15 +157,15 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
             if (ProtocolType == CanProtocolType.ISOCANFD)
             {
-                (int val1, int val2) = BaudRateToTimeQuanta(DataBaudRate, DataSamplePoint);
+                (int dataTseg1, int dataTseg2) = BaudRateToTimeQuanta(DataBaudRate, DataSamplePoint);
 
                 canInterfaceConfig = new CanFDInterfaceConfig
                 {
                     FDType = FDType.ISO,
                     DataPhaseBaudRate = (int)DataBaudRate,
-                    Tseg1_FD = val1,
-                    Tseg2_FD = val2,
-                    SynchronizationJumpWidth_FD = val2,
+                    Tseg1_FD = dataTseg1,
+                    Tseg2_FD = dataTseg2,
+                    SynchronizationJumpWidth_FD = dataTseg2,
                 };
             }
             else

@@ -49,38 +49,36 @@ namespace TorvoTo._1000baseT1.Api.Connection
         public event Action TransmittingFailed;
         #endregion
 
-        internal static Dictionary<InterfaceType, Type> GetConnectionInterfaces_Types()
+        internal static Dictionary<InterfaceType, Type> GetConnectionInterfaceTypes()
         {
-            Dictionary<InterfaceType, Type> connectionInterfaceParameterTypes = new();
+            Dictionary<InterfaceType, Type> connectionInterfaceTypes = new();
 
             Type connectionInterfaceType = typeof(IConnectionInterface);
 
             foreach (Type type in connectionInterfaceType.Assembly.GetTypes().Where(t => connectionInterfaceType.IsAssignableFrom(t) && !t.IsAbstract))
             {
-                ConnectionInterfaceAttribute connectionInterfaceAttribute = type.GetCustomAttribute<ConnectionInterfaceAttribute>();
-
-                if (connectionInterfaceAttribute is ConnectionInterfaceAttribute attribute && !connectionInterfaceParameterTypes.ContainsKey(attribute.InterfaceType))
+                if (type.GetCustomAttribute<ConnectionInterfaceAttribute>() is ConnectionInterfaceAttribute attribute && !connectionInterfaceTypes.ContainsKey(attribute.InterfaceType))
                 {
-                    connectionInterfaceParameterTypes.Add(attribute.InterfaceType, type);
+                    connectionInterfaceTypes.Add(attribute.InterfaceType, type);
                 }
             }
 
-            return connectionInterfaceParameterTypes;
+            return connectionInterfaceTypes;
         }
 
         public virtual InterfaceType InterfaceType
         {
             get
             {
-                ConnectionInterfaceAttribute attibute = GetType().GetCustomAttribute<ConnectionInterfaceAttribute>();
+                ConnectionInterfaceAttribute attribute = GetType().GetCustomAttribute<ConnectionInterfaceAttribute>();
 
-                if (attibute == null)
+                if (attribute == null)
                 {
                     return InterfaceType.Unknown;
                 }
                 else
                 {
-                    return attibute.InterfaceType;
+                    return attribute.InterfaceType;
                 }
             }
         }
@@ -124,9 +122,9 @@ namespace TorvoTo._1000baseT1.Api.Connection
             }
             else
             {
-                IPort serialCon = AvailableConnections.FirstOrDefault(x => x.PortName == activeCon.PortName);
+                IPort sameConnection = AvailableConnections.FirstOrDefault(x => x.PortName == activeCon.PortName);
 
-                SelectedConnection = serialCon ?? AvailableConnections.FirstOrDefault();
+                SelectedConnection = sameConnection ?? AvailableConnections.FirstOrDefault();
             }
         }
 

@@ -104,7 +104,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
         {
             this.mConnectionInterfaces = new();
 
-            Dictionary<InterfaceType, Type> avaiableInterfaceTypes = ConnectionInterfaceBase.GetConnectionInterfaces_Types();
+            Dictionary<InterfaceType, Type> availableInterfaceTypes = ConnectionInterfaceBase.GetConnectionInterfaceTypes();
 
             foreach (InterfaceType interfaceType in interfaceTypesToCreate)
             {
@@ -113,7 +113,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
                     continue;
                 }
 
-                if (!avaiableInterfaceTypes.TryGetValue(interfaceType, out Type? result))
+                if (!availableInterfaceTypes.TryGetValue(interfaceType, out Type? result))
                 {
                     continue;
                 }
@@ -138,7 +138,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
                     n.PropertyChanged += Interface_PropertyChanged;
                 }
 
-                interfaceObj.TransmittingFailed += Disconnect!;
+                interfaceObj.TransmittingFailed += Disconnect;
 
                 mConnectionInterfaces[interfaceType] = interfaceObj;
             }
@@ -151,8 +151,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
                 }
                 else
                 {
-                    IConnectionInterface? ci = mConnectionInterfaces.Values.First();
-                    ci.Selected = true;
+                    mConnectionInterfaces.Values.First().Selected = true;
                 }
             }
         }

@@ -73,7 +73,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
         public void SetParameters(RS232ConnectionInterfaceParameters parameters)
         {
-            foreach (IPort port in AvailableConnections!)
+            foreach (IPort port in AvailableConnections)
             {
                 if (port.PortName == parameters.SelectedPortName)
                 {

@@ -6,7 +6,6 @@ using TorvoTo.InterfaceDrivers.Kvaser;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using MessageID = TorvoTo._1000baseT1.Api.MessageID;
 
 namespace TorvoTo._1000baseT1.Api.Connection.Ports
 {
@@ -76,10 +75,10 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         /// <summary>
         /// Instantiates a new instance of the <see cref="CAN"/> class.
         /// </summary>
-        public CAN(KvaserCanInterface kvaseCanI)
+        public CAN(KvaserCanInterface kvaserCanInterface)
         {
-            this.canInterface = kvaseCanI;
-            this.canInterface.FrameReceived += this.CANI_FrameReceived;
+            this.canInterface = kvaserCanInterface;
+            this.canInterface.FrameReceived += this.CanInterface_FrameReceived;
         }
 
         #endregion ctors
@@ -88,8 +87,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
         public override Task<bool> Connect()
         {
-            InterfaceResult result;
-            result = this.canInterface.Open();
+            InterfaceResult result = this.canInterface.Open();
             if (result != InterfaceResult.OK)
             {
                 return Task.FromResult(false);
@@ -114,12 +112,12 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                 {
                     if (canInterface.IsConnected)
                     {
-                        this.canInterface!.Disconnect();
+                        this.canInterface.Disconnect();
                     }
 
                     if (canInterface.IsOpen)
                     {
-                        this.canInterface!.Close();
+                        this.canInterface.Close();
                     }
                 }
             }
@@ -139,7 +137,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         /// <summary>
         /// Sends data through this instance.
         /// </summary>
-        protected override bool InternalSend(Api.MessageID id, byte[] data)
+        protected override bool InternalSend(MessageID id, byte[] data)
         {
             var dataList = data.ToList();
             dataList.Insert(0, (byte)id);
@@ -175,7 +173,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         /// <summary>
         /// Invoked when data has been received.
         /// </summary>
-        private void CANI_FrameReceived(FrameBase frame)
+        private void CanInterface_FrameReceived(FrameBase frame)
         {
             if (frame.Identifier != RxID)
             {
@@ -198,7 +196,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             }
 
             byte[] data = Array.Empty<byte>();
-            MessageID id = (Api.MessageID)frame.Data[0];
+            MessageID id = (MessageID)frame.Data[0];
 
             if (frame.Data.Length > 1)
             {

@@ -56,7 +56,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
         protected void OnMessageReceived(MessageID messageID, byte[] messageData)
         {
-            msgCallback?.Invoke(ResponseMessage.Create((MessageID)messageID, messageData));
+            msgCallback?.Invoke(ResponseMessage.Create(messageID, messageData));
         }
         protected void InvokeTransmittingFailed()
         {

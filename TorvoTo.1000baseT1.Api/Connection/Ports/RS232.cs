@@ -19,8 +19,8 @@ public class RS232 : Port
         private readonly byte[] data;
         private readonly bool valid;
 
-        public static ushort GetUShort(byte b, byte o)
-            => (ushort)(b + (o << 8));
+        public static ushort GetUShort(byte lsb, byte msb)
+            => (ushort)(lsb + (msb << 8));
 
         public ushort Length
             => (ushort)Data.Length;
@@ -209,13 +209,13 @@ public class RS232 : Port
                 rxbytes = rxbytes.Concat(buffer).ToArray();
                 while (rxbytes.Length >= 4)
                 {
-                    if (TryProcessReceived(rxbytes, out byte[] e))
+                    if (TryProcessReceived(rxbytes, out byte[] rest))
                     {
-                        rxbytes = e;
+                        rxbytes = rest;
                     }
                     else
                     {
-                        rxbytes = e;
+                        rxbytes = rest;
                         break;
                     }
                 }
@@ -224,56 +224,56 @@ public class RS232 : Port
         }
     }
 
-    private bool TryProcessReceived(byte[] e, out byte[] ret)
+    private bool TryProcessReceived(byte[] data, out byte[] rest)
     {
         int start = 0;
-        bool b = false;
+        bool startFound = false;
 
         try
         {
-            for (int i = 0; i < e.Length; i++)
+            for (int i = 0; i < data.Length; i++)
             {
-                if (e[i] == 0x02)
+                if (data[i] == 0x02)
                 {
                     start = i;
-                    b = true;
+                    startFound = true;
                     break;
                 }
             }
-            if (!b)
+            if (!startFound)
             {
-                ret = Array.Empty<byte>();
+                rest = Array.Empty<byte>();
                 return false;
             }
-            if (e.Length - start < 4)
+            if (data.Length - start < 4)
             {
-                ret = e.SubArray(start, e.Length - start);
+                rest = data.SubArray(start, data.Length - start);
                 return false;
             }
 
-            ushort len = MessageStructure.GetUShort(e[start + 2], e[start + 3]);
+            ushort len = MessageStructure.GetUShort(data[start + 2], data[start + 3]);
             int end = start + len + 5;
-            if (end < e.Length)
+            if (end < data.Length)
             {
-                MessageStructure ms = new MessageStructure(e.SubArray(start, end - start + 1));
+                MessageStructure ms = new MessageStructure(data.SubArray(start, end - start + 1));
                 if (!ms.Valid) // a corrupt frame: look for the next 0x02 after its start
                 {
-                    ret = e.SubArray(start + 1, e.Length - start - 1);
+                    rest = data.SubArray(start + 1, data.Length - start - 1);
                     return true;
                 }
                 OnMessageReceived(ms.MID, ms.Data);
-                ret = e.SubArray(end + 1, e.Length - end - 1);
+                rest = data.SubArray(end + 1, data.Length - end - 1);
                 return true;
             }
             else
             {
-                ret = e.SubArray(start, e.Length - start);
+                rest = data.SubArray(start, data.Length - start);
                 return false;
             }
         }
         catch (Exception)
         {
-            ret = Array.Empty<byte>();
+            rest = Array.Empty<byte>();
             return false;
         }
     }

@@ -197,7 +197,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                     return false;
                 }
 
-                ushort length = Frame.CalcDataLength((data[start + 2]), (data[start + 3]));
+                ushort length = Frame.CalcDataLength(data[start + 2], data[start + 3]);
                 int end = start + length + 5;
 
                 if (end < data.Length)
@@ -270,17 +270,16 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                 int i = 0;
                 byte stx = data[i++];
                 ID = (MessageID)data[i++];
-                ushort cLength = Frame.CalcDataLength(data[i], data[i + 1]);
+                ushort length = CalcDataLength(data[i], data[i + 1]);
                 i += 2;
-                Data = new byte[cLength];
-                for (int j = 0; j < cLength; j++)
+                Data = new byte[length];
+                for (int j = 0; j < length; j++)
                 {
                     Data[j] = data[i++];
                 }
                 byte checkSum = data[i++];
-                byte options = CheckSum;
                 byte etx = data[i];
-                IsValid = checkSum == options && etx == cETX;
+                IsValid = checkSum == CheckSum && etx == cETX;
             }
 
             //sent
