@@ -1,3 +1,4 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
 using TorvoTo._1000baseT1.Api.Misc;
 using TorvoTo._1000baseT1.Api.Utils;
 
@@ -42,13 +43,13 @@ public class CanSendMessageRequestMessage : RequestMessage
         if (ExtendedIDUsed)
             byte1 |= 1 << cExtendedIDBit;
 
-        byte[] canIdBytes = ExtendedIDUsed ? BitConverter.GetBytes(CanID & 0x1FFFFFFF) : BitConverter.GetBytes((ushort)(CanID & 0x07FF));
+        byte[] canIdBytes = ExtendedIDUsed ? BitConverter.GetBytes(CanID & CAN.cExtendedIDMask) : BitConverter.GetBytes((ushort)(CanID & CAN.cIDMask));
 
         var bytes = new[] { byte0, byte1 }.Concat(canIdBytes);
 
         if (FrameData != null)
         {
-            if ((FrameData.Count > 255))
+            if (FrameData.Count > byte.MaxValue)
                 throw new Exception("Message in this form can have a maximum of 255 frame data bytes.");
 
             //Frame data length

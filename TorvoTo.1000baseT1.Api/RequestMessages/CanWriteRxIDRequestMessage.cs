@@ -1,3 +1,5 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
+
 namespace TorvoTo._1000baseT1.Api.RequestMessages
 {
     /// <summary>
@@ -44,7 +46,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
         /// </summary>
         public CanWriteRxIDRequestMessage() : base()
         {
-            _canRxID = 801;
+            _canRxID = CAN.cDefaultRxId;
         }
         #endregion
 
@@ -56,7 +58,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
         /// <returns>byte[]</returns>
         protected override byte[] GetBytes()
         {
-            uint mask = ExtendedIDUsed ? 0x1FFFFFFFu : 0x7FFu;
+            uint mask = ExtendedIDUsed ? CAN.cExtendedIDMask : CAN.cIDMask;
 
             byte[] result = System.BitConverter.GetBytes(CanRxID & mask);
 

@@ -1,3 +1,5 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
+
 namespace TorvoTo._1000baseT1.Api.RequestMessages
 {
     /// <summary>
@@ -52,7 +54,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
         /// </summary>
         public CanWriteTxIDRequestMessage() : base()
         {
-            _canTxID = 291;
+            _canTxID = CAN.cDefaultTxId;
         }
         #endregion
 
@@ -64,7 +66,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages
         /// <returns>byte[]</returns>
         protected override byte[] GetBytes()
         {
-            uint mask = ExtendedIDUsed ? 0x1FFFFFFFu : 0x7FFu;
+            uint mask = ExtendedIDUsed ? CAN.cExtendedIDMask : CAN.cIDMask;
 
             byte[] result = System.BitConverter.GetBytes(CanTxID & mask);
 

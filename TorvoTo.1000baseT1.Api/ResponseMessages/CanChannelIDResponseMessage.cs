@@ -1,14 +1,14 @@
-using Misc1000BaseT1 = TorvoTo._1000baseT1.Api.Misc.CanChannelID;
+using TorvoTo._1000baseT1.Api.Misc;
 
 namespace TorvoTo._1000baseT1.Api.ResponseMessages
 {
     /// <summary>
-    /// Represents a response message containing the <see cref="Misc1000BaseT1"/> parameter.
+    /// Represents a response message containing the <see cref="CanChannelID"/> parameter.
     /// </summary>
     public class CanChannelIDResponseMessage : ResponseMessage
     {
-        private Misc1000BaseT1 canChannelID;
-        public Misc1000BaseT1 CanChannelID
+        private CanChannelID canChannelID;
+        public CanChannelID CanChannelID
         {
             get => canChannelID;
             private set => canChannelID = value;
@@ -17,7 +17,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
         protected override void ExtractValues()
         {
             CheckDataLengthAtLeast(1);
-            CanChannelID = (Misc1000BaseT1)Data[0];
+            CanChannelID = (CanChannelID)Data[0];
         }
     }
 }

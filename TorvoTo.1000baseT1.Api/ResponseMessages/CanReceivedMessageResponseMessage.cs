@@ -76,8 +76,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
             ExtendedIDUsed = frameSpecification.GetBit(0);
 
             CheckDataLengthAtLeast(10);
-            var longTime = BitConverter.ToInt64(Data, 2) / 10;
-            Timestamp = new DateTime(longTime);
+            Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) / 10);
 
             int dlcPosition = 0;
             if (ExtendedIDUsed)
@@ -93,7 +92,7 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages
                 dlcPosition = 12;
             }
 
-            DLC = this.Data[dlcPosition];
+            DLC = Data[dlcPosition];
             CheckDataLength(dlcPosition + 1 + DLC);
             FrameData = Data.Skip(dlcPosition + 1).ToArray();
         }

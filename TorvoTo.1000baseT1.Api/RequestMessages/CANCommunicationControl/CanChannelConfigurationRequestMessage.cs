@@ -68,8 +68,8 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
             preScalerArbitrationPhase |= ArbitrationBaudRate.ConvertToProtocolValue().ShiftWithMask(cArbitrationBaudRateMask);     //PreScaler Arbitration Phase
 
             //Fourth Byte
-            byte sjwArbitragePhase = 0;
-            sjwArbitragePhase |= ArbitrationSJW.ShiftWithMask(cArbitrationSJWMask);    //SJW Arbitrage (Protocol CAN: 1000BaseT1 Master is fixed to 1)
+            byte sjwArbitrationPhase = 0;
+            sjwArbitrationPhase |= ArbitrationSJW.ShiftWithMask(cArbitrationSJWMask);    //SJW Arbitrage (Protocol CAN: 1000BaseT1 Master is fixed to 1)
 
             //Fifth Byte
             byte sjwDataPhaseAndSamplePointDataPhase = 0;
@@ -80,7 +80,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
             byte samplePointDataPhase = 0;
             samplePointDataPhase |= DataSamplePoint.ConvertToProtocolValue().ShiftWithMask(cDataSamplePointMask);   //SamplePoint Data Phase
 
-            return new byte[] { saveByte, protocolSilentAndAutostart, preScalerArbitrationPhase, sjwArbitragePhase, sjwDataPhaseAndSamplePointDataPhase, samplePointDataPhase };
+            return new byte[] { saveByte, protocolSilentAndAutostart, preScalerArbitrationPhase, sjwArbitrationPhase, sjwDataPhaseAndSamplePointDataPhase, samplePointDataPhase };
         }
     }
 }

@@ -1,3 +1,4 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
 using TorvoTo._1000baseT1.Api.Misc;
 using TorvoTo._1000baseT1.Api.Utils;
 using System;
@@ -56,9 +57,9 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
                 
 
             //Write ID into data stream then
-            byte[] confID = ExtendedIDUsed ? BitConverter.GetBytes(CanID & 0x1FFFFFFF) : BitConverter.GetBytes((ushort)(CanID & 0x7FF));
+            byte[] canIdBytes = ExtendedIDUsed ? BitConverter.GetBytes(CanID & CAN.cExtendedIDMask) : BitConverter.GetBytes((ushort)(CanID & CAN.cIDMask));
 
-            var response = new byte[] { header, modifier }.Concat(confID);
+            var bytes = new byte[] { header, modifier }.Concat(canIdBytes);
 
             //Transmit data stream                   
             if (FrameData != null)
@@ -66,15 +67,15 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
                 if (FrameData.Count > byte.MaxValue)
                     throw new Exception("Frame data length is too big");
 
-                response = response.Append((byte)FrameData.Count)    //DLC
+                bytes = bytes.Append((byte)FrameData.Count)    //DLC
                     .Concat(FrameData);
             }
             else
             {
-                response = response.Append((byte)0);    //DLC
+                bytes = bytes.Append((byte)0);    //DLC
             }
 
-            return response.ToArray();
+            return bytes.ToArray();
         }
     }
 }

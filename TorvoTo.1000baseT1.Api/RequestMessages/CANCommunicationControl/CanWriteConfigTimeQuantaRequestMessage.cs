@@ -41,12 +41,12 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
             saveByte |= ((byte)CanChannelID).ShiftWithMask(0b00000011);
 
             //Byte: 1
-            byte bytes2 = 0;
-            bytes2 |= ((byte)Protocol).ShiftWithMask(0b11000000);    //Protocol
+            byte mode = 0;
+            mode |= ((byte)Protocol).ShiftWithMask(0b11000000);    //Protocol
             if (AutoStart)
-                bytes2 |= 1 << 5;
+                mode |= 1 << 5;
             if (SilentMode)
-                bytes2 |= 1 << 4;
+                mode |= 1 << 4;
 
             //Byte: 2
             byte timeSegment1Arbitration = BitConverter.GetBytes(ArbitrationTimeSegment1 - 1)[0];
@@ -58,8 +58,8 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
             byte prescalerArbitration = BitConverter.GetBytes(ArbitrationPrescaler - 1)[0];
 
             //Byte: 5
-            byte sjwArbitrage = 0;
-            sjwArbitrage |= ((byte)(ArbitrationSJW - 1)).ShiftWithMask(cArbitrationTimeSegment2Mask);
+            byte sjwArbitration = 0;
+            sjwArbitration |= ((byte)(ArbitrationSJW - 1)).ShiftWithMask(cArbitrationTimeSegment2Mask);
 
             //Byte: 6
             byte timeSegment1Data = 0;
@@ -74,8 +74,8 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.CANCommunicationControl
             byte prescalerData = 0;
             prescalerData |= ((byte)(DataPrescaler - 1)).ShiftWithMask(cDataPrescalerMask);
 
-            return new byte[] { saveByte, bytes2, timeSegment1Arbitration, timeSegment2Arbitration, prescalerArbitration,
-                sjwArbitrage, timeSegment1Data, sjwAndTimeSegment2Data, prescalerData };
+            return new byte[] { saveByte, mode, timeSegment1Arbitration, timeSegment2Arbitration, prescalerArbitration,
+                sjwArbitration, timeSegment1Data, sjwAndTimeSegment2Data, prescalerData };
         }
     }
 }

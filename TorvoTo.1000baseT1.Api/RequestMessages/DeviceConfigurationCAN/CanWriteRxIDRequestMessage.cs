@@ -1,3 +1,4 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
 using System;
 using System.Text;
 
@@ -16,10 +17,10 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.DeviceConfigurationCAN
 
         protected override byte[] GetBytes()
         {
-            uint mask = ExtendedIDUsed ? 0b00011111_11111111_11111111_11111111u : 0b00000111_11111111u;
-            var response = BitConverter.GetBytes(CanRxID & mask);
+            uint mask = ExtendedIDUsed ? CAN.cExtendedIDMask : CAN.cIDMask;
+            var bytes = BitConverter.GetBytes(CanRxID & mask);
 
-            ref byte constructedByte = ref response[3];
+            ref byte constructedByte = ref bytes[3];
 
             if (ExtendedIDUsed)
                 constructedByte |= 1 << cExtIDBit;
@@ -27,7 +28,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.DeviceConfigurationCAN
             if (CanFDFrameUsed)
                 constructedByte |= 1 << cFDFBit;
 
-            return response;
+            return bytes;
         }
     }
 }

@@ -1,3 +1,4 @@
+using TorvoTo._1000baseT1.Api.Connection.Ports;
 using System;
 using System.Text;
 
@@ -19,10 +20,10 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.DeviceConfigurationCAN
 
         protected override byte[] GetBytes()
         {
-            uint mask = ExtendedIDUsed ? 0b00011111_11111111_11111111_11111111u : 0b00000111_11111111u;
-            var response = BitConverter.GetBytes(CanTxID & mask);
+            uint mask = ExtendedIDUsed ? CAN.cExtendedIDMask : CAN.cIDMask;
+            var bytes = BitConverter.GetBytes(CanTxID & mask);
 
-            ref byte constructedByte = ref response[3];
+            ref byte constructedByte = ref bytes[3];
 
             if (ExtendedIDUsed)
                 constructedByte |= 1 << cExtIDBit;
@@ -33,7 +34,7 @@ namespace TorvoTo._1000baseT1.Api.RequestMessages.DeviceConfigurationCAN
             if (BitRateSwitch)
                 constructedByte |= 1 << cBRSBit;
 
-            return response;
+            return bytes;
         }
     }
 }

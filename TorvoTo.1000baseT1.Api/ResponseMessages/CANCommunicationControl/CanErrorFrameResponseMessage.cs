@@ -70,18 +70,18 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.CANCommunicationControl
             AutoStart = protocolAutoStartSilentMode.GetBit(5);
             SilentMode = protocolAutoStartSilentMode.GetBit(4);
 
-            ArbitrationSamplePoint = ((byte)protocolAutoStartSilentMode.GetMaskedData(15)).ConvertFromProtocolValue<SamplePoint>();
+            ArbitrationSamplePoint = protocolAutoStartSilentMode.GetMaskedData(15).ConvertFromProtocolValue<SamplePoint>();
 
-            ArbitrationBaudRate = ((byte)Data[2].GetMaskedData(7)).ConvertFromProtocolValue<CanArbitrationBaudRate>();
+            ArbitrationBaudRate = Data[2].GetMaskedData(7).ConvertFromProtocolValue<CanArbitrationBaudRate>();
 
             ArbitrationSJW = (byte)(Data[3].GetMaskedData(127) + 1);
             ArbitrationTimeSegment1 = (ushort)(Data[4] + 1);
             ArbitrationTimeSegment2 = (byte)(Data[5].GetMaskedData(127) + 1);
             ArbitrationPrescaler = (ushort)(Data[6] + 1);
 
-            DataSamplePoint = ((byte)Data[8].GetMaskedData(15)).ConvertFromProtocolValue<SamplePoint>();
+            DataSamplePoint = Data[8].GetMaskedData(15).ConvertFromProtocolValue<SamplePoint>();
 
-            DataBaudRate = ((byte)Data[7].GetMaskedData(112)).ConvertFromProtocolValue<CanDataBaudRate>();
+            DataBaudRate = Data[7].GetMaskedData(112).ConvertFromProtocolValue<CanDataBaudRate>();
 
             DataSJW = (byte)(Data[7].GetMaskedData(15) + 1);
             DataTimeSegment1 = (byte)(Data[9].GetMaskedData(31) + 1);
@@ -129,25 +129,25 @@ namespace TorvoTo._1000baseT1.Api.ResponseMessages.CANCommunicationControl
 
             Timestamp = new DateTime(BitConverter.ToInt64(Data, 2) / 10);
 
-            int _CANIDposition;
+            int dlcPosition;
             if (ExtendedIDUsed)
             {
                 CheckDataLengthAtLeast(15);
                 CanID = BitConverter.ToUInt32(Data, 10);
-                _CANIDposition = 14;
+                dlcPosition = 14;
             }
             else
             {
                 CheckDataLengthAtLeast(13);
                 CanID = BitConverter.ToUInt16(Data, 10);
-                _CANIDposition = 12;
+                dlcPosition = 12;
             }
 
-            DLC = Data[_CANIDposition];
+            DLC = Data[dlcPosition];
 
-            CheckDataLength(_CANIDposition + 1 + DLC);
+            CheckDataLength(dlcPosition + 1 + DLC);
 
-            FrameData = Data.Skip(_CANIDposition + 1).ToArray();
+            FrameData = Data.Skip(dlcPosition + 1).ToArray();
         }
     }
 }
