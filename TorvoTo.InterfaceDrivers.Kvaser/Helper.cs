@@ -51,7 +51,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
 
         public static int GetKvaserFlags(this CanFDFrame frame)
         {
-            int flags = 1 << 16;
+            int flags = (int)Flags.FDF;
 
             if (frame.BitRateSwitch)
                 flags |= (int)Flags.BRS;

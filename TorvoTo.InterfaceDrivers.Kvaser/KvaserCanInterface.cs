@@ -377,8 +377,8 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
 
                 if (!CanConfig.TxEcho)
                 {
-                    Object canIOCTL_SET_LOCAL_TXECHO = 0U;
-                    result = Canlib.canIoCtl(rxHandle, Canlib.canIOCTL_SET_LOCAL_TXECHO, ref canIOCTL_SET_LOCAL_TXECHO);
+                    Object txEcho = 0U;
+                    result = Canlib.canIoCtl(rxHandle, Canlib.canIOCTL_SET_LOCAL_TXECHO, ref txEcho);
                     if (result < 0)
                     {
                         Canlib.canStatus statOff = Canlib.canBusOff(rxHandle);
@@ -388,8 +388,8 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                     }
                 }
 
-                Object canIOCTL_SET_TIMER_SCALE = 1U;
-                Canlib.canIoCtl(rxHandle, Canlib.canIOCTL_SET_TIMER_SCALE, ref canIOCTL_SET_TIMER_SCALE);
+                Object timerScale = 1U;
+                Canlib.canIoCtl(rxHandle, Canlib.canIOCTL_SET_TIMER_SCALE, ref timerScale);
                 eventWaitHandle.Set();
 
                 while (!_rxCancelToken.IsCancellationRequested)

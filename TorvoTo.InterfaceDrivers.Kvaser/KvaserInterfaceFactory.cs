@@ -46,10 +46,10 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
 
                 if (chname != null)
                 {
-                    KvaserCanInterface interFace = KvaserCanInterface.Create(chname.ToString(), i, (long)serNum);
-                    outInterfaces.Add(interFace);
+                    KvaserCanInterface kvaserInterface = KvaserCanInterface.Create(chname.ToString(), i, (long)serNum);
+                    outInterfaces.Add(kvaserInterface);
 
-                    logger.Info("Interface: "+ interFace.ToString() +" (Created)");
+                    logger.Info("Interface: "+ kvaserInterface.ToString() +" (Created)");
                 }
             
             }

@@ -85,19 +85,19 @@ namespace TorvoTo._1000baseT1.Api.Utils
             }
 
             var fields = type.GetFields();
-            var machine = new List<KeyValuePair<string, Enum>>();
+            var namesValues = new List<KeyValuePair<string, Enum>>();
             foreach (var field in fields)
             {
                 var attribute = Attribute.GetCustomAttribute(field, typeof(DisplayAttribute)) as DisplayAttribute;
                 if (field.IsLiteral)
                 {
-                    var valueMachine = field.GetValue(null) as Enum;
-                    var name = attribute != null ? attribute.Name : valueMachine.ToString();
-                    machine.Add(new KeyValuePair<string, Enum>(name, valueMachine));
+                    var value = field.GetValue(null) as Enum;
+                    var name = attribute != null ? attribute.Name : value.ToString();
+                    namesValues.Add(new KeyValuePair<string, Enum>(name, value));
                 }
             }
 
-            return machine;
+            return namesValues;
         }
 
         public static string GetDisplayName(this Enum enumValue)
