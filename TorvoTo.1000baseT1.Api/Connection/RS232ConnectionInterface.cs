@@ -50,9 +50,9 @@ namespace TorvoTo._1000baseT1.Api.Connection
 
         public override async Task<bool> Connect()
         {
-            if (SelectedConnection is RS232 i)
+            if (SelectedConnection is RS232 rs232)
             {
-                i.BaudRate = this.BaudRate;
+                rs232.BaudRate = this.BaudRate;
             }
             else
             {

@@ -110,7 +110,7 @@ namespace TorvoTo._1000baseT1.Api.Utils
             foreach (TEnum value in Enum.GetValues(typeof(TEnum)))
             {
                 var valueAttribute = value.GetAttributeOfType<ProtocolValueAttribute>();
-                if (valueAttribute is { Value: var value1, } && value1 == protocolValue)
+                if (valueAttribute?.Value == protocolValue)
                 {
                     return value;
                 }
