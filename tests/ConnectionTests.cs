@@ -92,6 +92,37 @@ public class ConnectionTests
         usb.Disconnect();
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task SerialPortReconnectedQuicklyOrConnectedTwiceTakesEachFrameOnce(bool usb)
+    {
+        Port port = usb
+            ? new USB(Host.Terminal.Path) { BaudRate = USBBaudRate.USB_115200 }
+            : new RS232(Host.Terminal.Path) { BaudRate = RS232BaudRate.RS232_115200 };
+        var responses = new BlockingCollection<ResponseMessage>();
+        port.ResponseMessageReceived += responses.Add;
+        Assert.True(await port.Connect());
+        Assert.False(await port.Connect());
+        for (int i = 0; i < 300; i++)
+        {
+            port.Disconnect();
+            Assert.True(await port.Connect());
+        }
+
+        byte[] frame = { 0x02, (byte)MessageID.ReadSerialNumber, 4, 0, 1, 2, 3, 4, (byte)((byte)MessageID.ReadSerialNumber + 4 + 10), 0x03 };
+        for (int i = 0; i < 50; i++)
+            foreach (byte b in frame)
+                Host.Terminal.Write(new[] { b });
+
+        var received = new List<ResponseMessage>();
+        while (responses.TryTake(out ResponseMessage? response, 500))
+            received.Add(response);
+        port.Disconnect();
+        Assert.Equal(50, received.Count);
+        Assert.All(received, r => Assert.Equal("04030201", Assert.IsType<ReadSerialNumberResponseMessage>(r).SerialNumber));
+    }
+
     /// <summary>
     /// 450 ms after connecting: a frame with a data byte changed on the line, other bytes and the start of a frame,
     /// which ends inside its header; its rest comes 100 ms later.

@@ -121,14 +121,13 @@ public class RS232 : Port
     {
         try
         {
-            cancellation = new CancellationTokenSource();
-            rxbytes = Array.Empty<byte>();
-            rx.Clear();
-
             serialPort.BaudRate = (int)BaudRate;
             serialPort.ReadBufferSize = 64000;
 
             serialPort.Open();
+            cancellation = new CancellationTokenSource();
+            rxbytes = Array.Empty<byte>();
+            rx.Clear();
             serialPort.DiscardInBuffer();
             serialPort.DiscardOutBuffer();
             serialPort.DataReceived += OnDataReceived;
@@ -140,7 +139,7 @@ public class RS232 : Port
             {
                 IsBackground = true
             };
-            readThread.Start();
+            readThread.Start(cancellation.Token);
 
             logger.Info(serialPort.PortName + " connected (" + BaudRate + ")");
             return Task.FromResult(true);
@@ -156,6 +155,8 @@ public class RS232 : Port
     {
         try
         {
+            cancellation?.Cancel();
+            serialPort.DataReceived -= OnDataReceived;
             if (serialPort.IsOpen)
             {
                 serialPort.DiscardInBuffer();
@@ -164,13 +165,15 @@ public class RS232 : Port
             rx.Clear();
             serialPort.Close();
 
-            cancellation.Cancel();
             idle.Stop();
 
             InvokePropertyChanged(nameof(IsConnected));
             logger.Info(serialPort.PortName + " disconnected");
         }
-        catch { }
+        catch (Exception e)
+        {
+            logger.Error(serialPort.PortName + " failed to disconnect: " + e.Message);
+        }
     }
 
     public override string ToString()
@@ -194,13 +197,13 @@ public class RS232 : Port
         rx.Add(buffer);
     }
 
-    private void ProcessReceive()
+    private void ProcessReceive(CancellationToken token)
     {
-        while (!cancellation.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
             try
             {
-                byte[] buffer = rx.Take(cancellation.Token);
+                byte[] buffer = rx.Take(token);
                 if (idle.ElapsedMilliseconds > 500)
                 {
                     rxbytes = Array.Empty<byte>();
@@ -294,8 +297,8 @@ public class RS232 : Port
         }
     }
 
-    private void ReadThread()
+    private void ReadThread(object? token)
     {
-        ProcessReceive();
+        ProcessReceive((CancellationToken)token!);
     }
 }

@@ -47,13 +47,12 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         {
             try
             {
-                _parsingCTS = new CancellationTokenSource();
-                _buffer = Array.Empty<byte>();
-                _receivedData.Clear();
-
                 _serialPort.BaudRate = (int)BaudRate;
                 _serialPort.ReadBufferSize = 64000;
                 _serialPort.Open();
+                _parsingCTS = new CancellationTokenSource();
+                _buffer = Array.Empty<byte>();
+                _receivedData.Clear();
 
                 _serialPort.DiscardInBuffer();
                 _serialPort.DiscardOutBuffer();
@@ -63,7 +62,8 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
                 InvokePropertyChanged(nameof(IsConnected));
 
-                _parsingThread = new Thread(() => Parsing()) { IsBackground = true };
+                CancellationToken token = _parsingCTS.Token;
+                _parsingThread = new Thread(() => Parsing(token)) { IsBackground = true };
                 _parsingThread.Start();
 
                 _logger.Info($"{_serialPort.PortName} Opened(BaudRate:{BaudRate})");
@@ -83,6 +83,8 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
         {
             try
             {
+                _parsingCTS?.Cancel();
+                _serialPort.DataReceived -= InvokeOnData;
                 if (_serialPort.IsOpen)
                 {
                     _serialPort.DiscardInBuffer();
@@ -92,7 +94,6 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
                 _receivedData.Clear();
 
                 _serialPort.Close();
-                _parsingCTS.Cancel();
 
                 _sw.Stop();             
 
@@ -100,9 +101,9 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
 
                 _logger.Info(_serialPort.PortName + " Closed");
             }
-            catch
+            catch (Exception e)
             {
-
+                _logger.Error($"{_serialPort.PortName} Failed to close. {e.Message}");
             }
         }
 
@@ -132,13 +133,13 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             _receivedData.Add(buffer);
         }
 
-        private void Parsing()
+        private void Parsing(CancellationToken token)
         {
-            while (!_parsingCTS.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    byte[] received = _receivedData.Take(_parsingCTS.Token);
+                    byte[] received = _receivedData.Take(token);
 
                     if (_sw.ElapsedMilliseconds > 500)
                     {
