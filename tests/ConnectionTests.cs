@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using TorvoTo._1000baseT1.Api;
 using TorvoTo._1000baseT1.Api.Connection;
 using TorvoTo._1000baseT1.Api.Connection.Ports;
@@ -121,6 +122,29 @@ public class ConnectionTests
         port.Disconnect();
         Assert.Equal(50, received.Count);
         Assert.All(received, r => Assert.Equal("04030201", Assert.IsType<ReadSerialNumberResponseMessage>(r).SerialNumber));
+    }
+
+    [Fact]
+    public async Task RefreshWithNoPortLeftDropsTheVanishedSelection()
+    {
+        var ports = new FoundPorts();
+        ports.Found.Add(new RS232(Host.Terminal.Path));
+        ports.RefreshAvailableConnections();
+        Assert.Equal(Host.Terminal.Path, ports.SelectedConnection?.PortName);
+
+        ports.Found.Clear();
+        ports.RefreshAvailableConnections();
+
+        Assert.Null(ports.SelectedConnection);
+        Assert.False(await ports.Connect());
+    }
+
+    /// <summary>A connection interface whose ports are those the test puts in Found.</summary>
+    private sealed class FoundPorts : ConnectionInterfaceBase
+    {
+        public List<IPort> Found { get; } = new();
+
+        protected override ObservableCollection<IPort> CollectAvailableConnections() => new(Found);
     }
 
     /// <summary>

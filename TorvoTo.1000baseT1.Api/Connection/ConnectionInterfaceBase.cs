@@ -25,7 +25,7 @@ namespace TorvoTo._1000baseT1.Api.Connection
             set
             {
                 // In case the specified connection "value" is not found in the available conection, return.
-                if (!AvailableConnections.Contains(value))
+                if (value != null && !AvailableConnections.Contains(value))
                 {
                     return;
                 }
