@@ -96,6 +96,7 @@ namespace TorvoTo._1000baseT1.Api.Connection.Ports
             result = canInterface.Connect();
             if (result != InterfaceResult.OK)
             {
+                this.canInterface.Close();
                 return Task.FromResult(false);
             }
 
