@@ -384,7 +384,7 @@ namespace TorvoTo.InterfaceDrivers.Kvaser
                         Canlib.canStatus statOff = Canlib.canBusOff(rxHandle);
                         Canlib.canClose(rxHandle);
                         rxHandle = -1;
-                        throw new KvaserException("Setting TX echo off failed.", (InterfaceError)result, this, statOff < 0 ? new KvaserException("Exception while disconnecting bus on RX channel.", (InterfaceError)result, this) : null);
+                        throw new KvaserException("Setting TX echo off failed.", (InterfaceError)result, this, statOff < 0 ? new KvaserException("Exception while disconnecting bus on RX channel.", (InterfaceError)statOff, this) : null);
                     }
                 }
 
